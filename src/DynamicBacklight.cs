@@ -96,18 +96,22 @@ namespace DynamicBacklighting
             // Unlocked straight after copying; the loop reads only the managed copy.
             screen.UnlockBits(bits);
             
-            // Steps one pixel at a time, 4 bytes for 32 bpp, summing offsets 0 to 2 and skipping
-            // the fourth.
-            for (var i = 0; i < stride; i += pixelFormatSize / 8)
+            // Integer division: with 1920x1080 and SkipSize 2, 540 rows of 960 items are counted.
+            int skpSize = screen.Height / SkipSize, skpItem = screen.Width / SkipSize;
+
+            // Takes every SkipSize-th item of every SkipSize-th row, 4 bytes for 32 bpp, summing
+            // offsets 0 to 2 and skipping the fourth.
+            for (var row = 0; row < skpSize; row++)
             {
-                red += imageBytes[i];
-                green += imageBytes[i+1];
-                blue += imageBytes[i+2];
+                for (var item = 0; item < skpItem; item++)
+                {
+                    var i = row * SkipSize * bits.Stride + item * SkipSize * (pixelFormatSize / 8);
+                    red += imageBytes[i];
+                    green += imageBytes[i+1];
+                    blue += imageBytes[i+2];
+                }
             }
 
-            // Integer division: with 1920x1080 and SkipSize 2, the divisor is 540*960 = 518400.
-            int skpSize = screen.Height / SkipSize, skpItem = screen.Width / SkipSize;
-            
             var totalPixels = skpSize * skpItem;
             red /= totalPixels;
             green /= totalPixels;

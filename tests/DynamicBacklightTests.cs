@@ -18,7 +18,7 @@ namespace DynamicBacklighting.Tests
         }
 
         [Fact]
-        public async Task RunSendsFrameUntilClosePort()
+        public async Task RunSendsScreenColourUntilClosePort()
         {
             var dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             Directory.CreateDirectory(dir);
@@ -30,6 +30,7 @@ namespace DynamicBacklighting.Tests
                 {
                     Thread.Sleep(100);
                 }
+                Process.Start("xsetroot", "-solid #c86432").WaitForExit();
                 var backLight = new DynamicBacklight(com: $"{dir}/pc");
                 using (var led = new FileStream($"{dir}/led", FileMode.Open, FileAccess.Read))
                 {
@@ -46,7 +47,7 @@ namespace DynamicBacklighting.Tests
                         }
                     });
                     Assert.True(reading == await Task.WhenAny(reading, Task.Delay(5000)), $"{read} of 4 bytes arrived");
-                    Assert.Equal(255, frame[0]);
+                    Assert.Equal(new byte[] { 255, 200, 100, 50 }, frame);
                 }
                 backLight.ClosePort();
                 Assert.Throws<InvalidOperationException>(() => backLight.Run());
