@@ -9,11 +9,10 @@ namespace DynamicBacklighting
     public class DynamicBacklight
     {
         /// <summary>
-        /// These are static, so constructing another instance replaces the port and SkipSize for
-        /// every instance.
+        /// The port and SkipSize given to this instance's constructor.
         /// </summary>
-        private static SerialPort Port { get; set; }
-        private static int SkipSize { get; set; }
+        private SerialPort Port { get; set; }
+        private int SkipSize { get; set; }
 
         public DynamicBacklight(
             int skipSize = 2, 
@@ -70,7 +69,7 @@ namespace DynamicBacklighting
             return printSize;
         }
 
-        private static void SentToPort((float, float, float) rgbTuple)
+        private void SentToPort((float, float, float) rgbTuple)
         {
             // A four-byte frame: a 255 marker, then the tuple items in reverse order. Casting
             // truncates, so 200.7 becomes 200.

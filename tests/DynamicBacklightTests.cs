@@ -32,6 +32,8 @@ namespace DynamicBacklighting.Tests
                 }
                 Process.Start("xsetroot", "-solid #c86432").WaitForExit();
                 var backLight = new DynamicBacklight(com: $"{dir}/pc");
+                // Another instance's port must not take the place of this one's.
+                new DynamicBacklight(com: "/nonexistent/ttyLED");
                 using (var led = new FileStream($"{dir}/led", FileMode.Open, FileAccess.Read))
                 {
                     backLight.OpenPort();
