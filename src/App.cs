@@ -8,7 +8,7 @@ namespace DynamicBacklighting
         {
             base.OnStartup(e);
             var processCancel = new AppState();
-            // Run waits here until the backlight loop ends, keeping startup busy.
+            // Run shows the window, starts the backlight loop in the background and returns.
             processCancel.Run();
         }
     }

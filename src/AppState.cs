@@ -22,9 +22,10 @@ namespace DynamicBacklighting
         
         internal void Run()
         {
-            // Parallel.Invoke returns only after RunBacklight finishes, so the caller blocks for
-            // the whole loop.
-            Parallel.Invoke(() => RunBacklight());
+            // A background thread keeps the window responsive and ends with it; an exception
+            // from the loop, such as no COM1, still ends the program.
+            mainWindow.Show();
+            new Thread(RunBacklight) { IsBackground = true }.Start();
         }
 
         private static void RunBacklight()
