@@ -95,7 +95,7 @@ namespace DynamicBacklighting
             // Unlocked straight after copying; the loop reads only the managed copy.
             screen.UnlockBits(bits);
             
-            // Integer division: with 1920x1080 and SkipSize 2, 540 rows of 960 items are counted.
+            // Integer division: with 1920x1080 and SkipSize 2, the divisor is 540*960 = 518400.
             int skpSize = screen.Height / SkipSize, skpItem = screen.Width / SkipSize;
 
             // Takes every SkipSize-th item of every SkipSize-th row, 4 bytes for 32 bpp, summing
