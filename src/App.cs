@@ -7,9 +7,9 @@ namespace DynamicBacklighting
         protected override void OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);
-            var processCancel = new AppState();
+            var appState = new AppState();
             // Run shows the window, starts the backlight loop in the background and returns.
-            processCancel.Run();
+            appState.Run();
         }
     }
 }
