@@ -1,5 +1,4 @@
 using System.Threading;
-using System.Threading.Tasks;
 using System.Windows;
 using Size = System.Windows.Size;
 using Point = System.Windows.Point;
